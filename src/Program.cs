@@ -62,7 +62,7 @@ namespace Process_String_Client
         {
             var client = new WebClient();
             // UploadValues resolves the relative "WRAPv0.9" address against this base.
-            client.BaseAddress = string.Format("https://{0}.accesscontrol.windows.net", serviceNamespace);
+            client.BaseAddress = Environment.GetEnvironmentVariable("ACS_BASE_ADDRESS") ?? string.Format("https://{0}.accesscontrol.windows.net", serviceNamespace);
             var values = new NameValueCollection {
             { "wrap_name", issuerName },
             { "wrap_password", issuerKey},

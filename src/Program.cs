@@ -37,11 +37,13 @@ namespace Process_String_Client
                 string authHeader = string.Format("WRAP access_token=\"{0}\"", HttpUtility.UrlDecode(acsToken));
                 WebOperationContext.Current.OutgoingRequest.Headers.Add("authorization", authHeader);
 
-                // The loop never exits; the client runs until the process is stopped.
+                // The loop runs until standard input ends or the process is stopped.
                 while (true)
                 {
                     Console.Write("Please enter a string to reverse: ");
                     string originalString = Console.ReadLine();
+                    if (originalString == null)
+                        break;
 
                     // Invoking ReverseString operation.
                     string processedString = channel.ReverseString(originalString);
@@ -60,25 +62,27 @@ namespace Process_String_Client
         /// </summary>
         private static string GetTokenFromACS(string serviceNamespace, string issuerName, string issuerKey, string scope)
         {
-            var client = new WebClient();
-            // UploadValues resolves the relative "WRAPv0.9" address against this base.
-            client.BaseAddress = Environment.GetEnvironmentVariable("ACS_BASE_ADDRESS") ?? string.Format("https://{0}.accesscontrol.windows.net", serviceNamespace);
-            var values = new NameValueCollection {
-            { "wrap_name", issuerName },
-            { "wrap_password", issuerKey},
-            { "wrap_scope", scope}
-            };
-            var responseBytes = client.UploadValues("WRAPv0.9", "POST", values);
-            var response = Encoding.UTF8.GetString(responseBytes);
+            using (var client = new WebClient())
+            {
+                // UploadValues resolves the relative "WRAPv0.9" address against this base.
+                client.BaseAddress = Environment.GetEnvironmentVariable("ACS_BASE_ADDRESS") ?? string.Format("https://{0}.accesscontrol.windows.net", serviceNamespace);
+                var values = new NameValueCollection {
+                { "wrap_name", issuerName },
+                { "wrap_password", issuerKey},
+                { "wrap_scope", scope}
+                };
+                var responseBytes = client.UploadValues("WRAPv0.9", "POST", values);
+                var response = Encoding.UTF8.GetString(responseBytes);
 
-            // The response is form-encoded pairs joined by '&'; Single throws if the
-            // wrap_access_token pair is absent or repeated. Taking index 1 after splitting on '='
-            // keeps the token still URL-encoded, which is why the header decodes it.
-            var token = response.Split('&')
-                .Single(value => value.StartsWith("wrap_access_token=", StringComparison.OrdinalIgnoreCase))
-                .Split('=')[1];
+                // The response is form-encoded pairs joined by '&'; Single throws if the
+                // wrap_access_token pair is absent or repeated. Taking index 1 after splitting on '='
+                // keeps the token still URL-encoded, which is why the header decodes it.
+                var token = response.Split('&')
+                    .Single(value => value.StartsWith("wrap_access_token=", StringComparison.OrdinalIgnoreCase))
+                    .Split('=')[1];
 
-            return token;
+                return token;
+            }
         }
     }
 }

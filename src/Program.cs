@@ -48,8 +48,6 @@ namespace Process_String_Client
                     // Invoking ReverseString operation.
                     string processedString = channel.ReverseString(originalString);
 
-                    System.Security.Principal.IPrincipal claimsPrincipal = System.Threading.Thread.CurrentPrincipal;
-
                     Console.WriteLine(string.Format("Result for {0} is {1}", originalString, processedString));
                 }
 
